@@ -32,9 +32,8 @@ namespace MockPlatformSDK
         public void Disconnect()
         {
             connected = false;
-            // Flushes at most one queued message before the rest are dropped by Clear.
-            SendQueue();
-            sendQueue.Clear();
+            // Queued messages stay for the update thread's SendQueue, which writes each one once
+            // the server has taken the previous file.
         }
         public bool IsConnected()
         {

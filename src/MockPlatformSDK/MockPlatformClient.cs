@@ -69,7 +69,8 @@ namespace MockPlatformSDK
             connectStream = new ClientStream();
             connectStream.Connect("LocalServerConnect");
             QueueConnectionRequestMessage();
-            // Each call starts a new update thread; it runs until Disconnect sets the flag.
+            // Each call starts a new update thread; it runs until Disconnect sets the flag and
+            // the player stream's queue is sent.
             System.Threading.Thread thread = new System.Threading.Thread(UpdateLoop);
             thread.Start();
         }
@@ -98,10 +99,10 @@ namespace MockPlatformSDK
         }
         public void Disconnect()
         {
-            disconnect = true;
-            // Queued before stream.Disconnect so that its single flush can still write this
-            // message.
+            // Queued before the flag is set, so that the update thread, which runs on until the
+            // queue is sent, still writes this message.
             stream.Send(new ServerMessage(MessageType.Disconnect, installID, accountID, "", "", 0));
+            disconnect = true;
             stream.Disconnect();
             connectStream.Disconnect();
             OnNetworkStatusChange?.Invoke(NetworkStatus.Disconnected);
@@ -231,7 +232,7 @@ namespace MockPlatformSDK
         }
         private void UpdateLoop()
         {
-            while (!disconnect)
+            while (!disconnect || stream.IsSending())
             {
                 // Sending before reading lets a freshly queued handshake request go out in the
                 // same tick.

@@ -189,6 +189,19 @@ namespace MockPlatformSDK.Tests
         }
 
         [Fact]
+        public void DisconnectReachesServerBehindQueuedMessage()
+        {
+            using var leaving = new Player();
+            using var staying = new Player();
+            Enter(leaving, "Draft");
+            leaving.service.GetPlayerList("Draft");
+            leaving.client.Disconnect();
+            DateTime deadline = DateTime.Now + Timeout;
+            while (staying.List("Draft").Contains(leaving.id))
+                Assert.True(DateTime.Now < deadline, "the server kept the disconnected player queued");
+        }
+
+        [Fact]
         public void MatchRequestToPlayerNotQueuedReportsServerError()
         {
             using var requester = new Player();
