@@ -45,7 +45,6 @@ namespace MockPlatformSDK
         }
         protected virtual bool IsFileLocked(string filename)
         {
-            FileInfo file = new FileInfo(filename);
             try
             {
                 // Only the existence check sits in the try, so this returns true only if that
